@@ -149,6 +149,10 @@ namespace QUAVERIX
                 {
                     LABEL.Add(temp[1], AssemblerCore.IntToHex(hexIndex)); //keep track of label in dictionary, depending compilation scope
                 }
+                if (temp[0].ToUpper() == "VAR" && temp.Length > 2) //if we found variable
+                {
+                    VAR[temp[1]] = temp[2]; //keep its hex value in dictionary
+                }
             }
 
             //Main compilation loop
@@ -201,7 +205,7 @@ namespace QUAVERIX
                     }
 
                 }
-                else if(temp[0] != string.Empty) //if the dictionary ISA doesn't contain the instruction and the line isn't empty
+                else if(temp[0] != string.Empty && temp[0].ToUpper() != "LABEL" && temp[0].ToUpper() != "VAR") //if the dictionary ISA doesn't contain the instruction and the line isn't empty
                 {
                     message += "instruction non reconnue !  ligne:" + line_Number + Environment.NewLine;
                 }

@@ -49,6 +49,7 @@ namespace QUAVERIX
                             //start compilation
                             AssemblerCore core = new AssemblerCore();
                             core.compileToASCII(source, isaList);
+                            Console.WriteLine(AssemblerCore.message);
                             core.writeToFile(destination);
                         }
                         else
