@@ -38,6 +38,8 @@ namespace QUAVERIX
 
         private string checkArg(int id, string[] inst, Dictionary<string, string> VAR, Dictionary<string, string> LABEL, string predecodedInst, Dictionary<string, int> numArg, char arg)
         {
+            hexinst = predecodedInst; //on error the word stays as it came in
+
             //check Variables/Labels(for goto) if there are any
             if (inst[id].StartsWith("$")) //if it's a variable
             {
@@ -117,7 +119,7 @@ namespace QUAVERIX
         private static bool checkSizeBit(int size, string value)
         {
             int maxVal = Convert.ToInt32(Math.Pow(2, Convert.ToDouble(size * 4)));
-            if (value != "" && maxVal > Convert.ToInt32(AssemblerCore.HexToInt(value)))
+            if (value != "" && Int32.TryParse(value, System.Globalization.NumberStyles.AllowHexSpecifier, null, out int intVal) && maxVal > intVal) //not hex is no valid value
             {
                 return true;
             }
@@ -147,7 +149,8 @@ namespace QUAVERIX
                 if (tempISA.ContainsKey(temp[0].ToUpper())) hexIndex++;
                 if (temp[0].ToUpper() == "LABEL" && temp.Length > 1) //if we found label
                 {
-                    LABEL.Add(temp[1], AssemblerCore.IntToHex(hexIndex)); //keep track of label in dictionary, depending compilation scope
+                    if (LABEL.ContainsKey(temp[1])) message += "Erreur Label deja defini: " + temp[1] + Environment.NewLine;
+                    else LABEL.Add(temp[1], AssemblerCore.IntToHex(hexIndex)); //keep track of label in dictionary, depending compilation scope
                 }
                 if (temp[0].ToUpper() == "VAR" && temp.Length > 2) //if we found variable
                 {

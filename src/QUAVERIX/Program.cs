@@ -13,7 +13,7 @@ namespace QUAVERIX
             while (!quit)
             {
                 Console.Write(">>");
-                command = Console.ReadLine().Split(' ');
+                command = (Console.ReadLine() ?? "QUIT").Split(' '); //end of input ends like QUIT
                 if (command.Length > 0)
                 {
                     if (command[0].ToUpper() == "CLEAR") //clean the screen
@@ -38,7 +38,7 @@ namespace QUAVERIX
                         isa = "isa.txt";
 
                         //Checking + reading the isa from the file to add to the ISA Dictionary
-                        if (File.Exists(isa))
+                        if (File.Exists(isa) && File.Exists(source))
                         {
                             foreach (string temp in File.ReadAllLines(isa))
                             {
@@ -50,7 +50,7 @@ namespace QUAVERIX
                             AssemblerCore core = new AssemblerCore();
                             core.compileToASCII(source, isaList);
                             Console.WriteLine(AssemblerCore.message);
-                            core.writeToFile(destination);
+                            if (AssemblerCore.message == "Compilation Reussie !") core.writeToFile(destination); //no file when there are errors
                         }
                         else
                         {

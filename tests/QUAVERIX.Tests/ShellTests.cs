@@ -43,6 +43,9 @@ namespace QUAVERIX.Tests
             Assert.Contains(">>Error: File doesn't exists !", output);
             Assert.Equal(3, output.Split("|---------- QUAVERIX Assembler Version 0.4 ----------|").Length);
             Assert.False(File.Exists(Path.Combine(folder, "prog.hex")));
+
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "isa.txt"), Path.Combine(folder, "isa.txt"));
+            Assert.Contains(">>Error: File doesn't exists !\n>>", Type("ASM prog.asm prog.hex\n")); // missing source, input ends without QUIT
         }
 
         [Fact]
@@ -57,12 +60,13 @@ namespace QUAVERIX.Tests
         [Fact]
         public void Asm_ReportsEachError()
         {
-            string output = Asm("NOP", "ADD 1 2", "MUL 1 2", "LDI 1 100", "OUT $x", "JMP *nowhere");
+            string output = Asm("NOP", "ADD 1 2", "MUL 1 2", "LDI 1 100", "OUT $x", "JMP *nowhere", "OUT zz", "LABEL x", "LABEL x");
 
-            Assert.Contains("Erreur nombre d'argument incorrecte !  ligne:1\ninstruction debug: ADD 1 2 \n"
+            Assert.Contains("0 $ 0000\n1 $ 21bb\n2 $ 100a\n3 $ 4aaa\n4 $ 100a\nErreur Label deja defini: x\nErreur nombre d'argument incorrecte !  ligne:1\ninstruction debug: ADD 1 2 \n"
                 + "instruction non reconnue !  ligne:2\nerreur: argument2trop grand\n"
-                + "Erreur Variable indefinie: $x\nErreur Label indefini: *nowhere\n", output);
+                + "Erreur Variable indefinie: $x\nErreur Label indefini: *nowhere\nerreur: argument1trop grand\n", output);
             Assert.DoesNotContain("Compilation Reussie !", output);
+            Assert.False(File.Exists(Path.Combine(folder, "prog.hex")));
         }
 
         [Fact]
