@@ -42,8 +42,7 @@ namespace QUAVERIX
                         {
                             foreach (string temp in File.ReadAllLines(isa))
                             {
-                                string[] tempp = temp.Split(' ');
-                                if (!temp.Contains("//")) isaList.Add(tempp);
+                                if (!temp.Contains("//")) isaList.Add(temp.Split(' '));
                             }
 
                             //start compilation
