@@ -48,7 +48,7 @@ namespace QUAVERIX
                     if (checkSizeBit(numArg[Convert.ToString(arg)], VAR[inst[id].Remove(0, 1)])) //checking if variable is within the size
                     {
                         int tempVar = HexToInt(VAR[inst[id].Remove(0, 1)]); //converting hex to integer
-                        string makeShort = AssemblerCore.IntToHex(tempVar, numArg[Convert.ToString(arg)]); //converting down to the correct size
+                        string makeShort = IntToHex(tempVar, numArg[Convert.ToString(arg)]); //converting down to the correct size
                         hexinst = predecodedInst.Replace(ArgcountToString(arg, numArg[Convert.ToString(arg)]), makeShort); //replace the argument count with its value
                     }
                     else //if size is larger
@@ -65,8 +65,8 @@ namespace QUAVERIX
             {
                 if (LABEL.ContainsKey(inst[id].Remove(0, 1)))
                 {
-                    int temp = AssemblerCore.HexToInt(LABEL[inst[id].Remove(0, 1)]); //same as above
-                    string makeShort = AssemblerCore.IntToHex(temp, numArg[Convert.ToString(arg)]);
+                    int temp = HexToInt(LABEL[inst[id].Remove(0, 1)]); //same as above
+                    string makeShort = IntToHex(temp, numArg[Convert.ToString(arg)]);
                     hexinst = predecodedInst.Replace(ArgcountToString(arg, numArg[Convert.ToString(arg)]), makeShort);
                 }
                 else
@@ -76,11 +76,11 @@ namespace QUAVERIX
             }
             else //normal procedure
             {
-                if (AssemblerCore.checkSizeBit(numArg[Convert.ToString(arg)], inst[id])) //if within range
+                if (checkSizeBit(numArg[Convert.ToString(arg)], inst[id])) //if within range
                 {
-                    int temp = AssemblerCore.HexToInt(inst[id]);
-                    string makeShort = AssemblerCore.IntToHex(temp, numArg[Convert.ToString(arg)]);
-                    hexinst = predecodedInst.Replace(AssemblerCore.ArgcountToString(arg, numArg[Convert.ToString(arg)]), makeShort);
+                    int temp = HexToInt(inst[id]);
+                    string makeShort = IntToHex(temp, numArg[Convert.ToString(arg)]);
+                    hexinst = predecodedInst.Replace(ArgcountToString(arg, numArg[Convert.ToString(arg)]), makeShort);
                 }
                 else
                 {
@@ -98,7 +98,7 @@ namespace QUAVERIX
 
         private static string IntToHex(int num, int size)
         {
-            return num.ToString("X" + Convert.ToString(size));
+            return num.ToString("X" + size);
         }
         private static string IntToHex(int num)
         {
@@ -118,7 +118,7 @@ namespace QUAVERIX
 
         private static bool checkSizeBit(int size, string value)
         {
-            int maxVal = Convert.ToInt32(Math.Pow(2, Convert.ToDouble(size * 4)));
+            int maxVal = Convert.ToInt32(Math.Pow(2, size * 4));
             if (value != "" && Int32.TryParse(value, System.Globalization.NumberStyles.AllowHexSpecifier, null, out int intVal) && maxVal > intVal) //not hex is no valid value
             {
                 return true;
@@ -150,7 +150,7 @@ namespace QUAVERIX
                 if (temp[0].ToUpper() == "LABEL" && temp.Length > 1) //if we found label
                 {
                     if (LABEL.ContainsKey(temp[1])) message += "Erreur Label deja defini: " + temp[1] + Environment.NewLine;
-                    else LABEL.Add(temp[1], AssemblerCore.IntToHex(hexIndex)); //keep track of label in dictionary, depending compilation scope
+                    else LABEL.Add(temp[1], IntToHex(hexIndex)); //keep track of label in dictionary, depending compilation scope
                 }
                 if (temp[0].ToUpper() == "VAR" && temp.Length > 2) //if we found variable
                 {
